@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;
 using Thorlabs.FW102C.Shared.Helper;
-using Thorlabs.FW102C.Shared.ThorlabsProduct;
+using Thorlabs.FW102C.Shared;
 using Thorlabs.FW102C.Plugin.Localization;
 using Thorlabs.FW102C.Plugin.Converter;
 

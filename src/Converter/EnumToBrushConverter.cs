@@ -22,12 +22,12 @@ namespace Thorlabs.FW102C.Plugin.Converter
                 SolidColorBrush brush = (SolidColorBrush)brushConverter.ConvertFrom("#FF009900");
                 switch ((Enum)value)
                 {
-                    // Only SoftwareStatus.Warring and SoftwareStatus.Error replace the default
+                    // Only SoftwareStatus.Warning and SoftwareStatus.Error replace the default
                     // brush.
                     case SoftwareStatus s:
                         switch (s)
                         {
-                            case SoftwareStatus.Warring:
+                            case SoftwareStatus.Warning:
                                 brush = (SolidColorBrush)brushConverter.ConvertFrom("#FFFFA500");
                                 break;
                             case SoftwareStatus.Error:
