@@ -59,7 +59,7 @@ namespace Thorlabs.FW102C.Plugin.Plugin
             List<string> deviceCollection = Encoding.UTF8.GetString(bufferCollection, 0, maxBufferSize)
                         .TrimEnd('\0')
                         .Split(',')
-                        .Where(entry => !entry.StartsWith("\0"))
+                        .Where(entry => !entry.StartsWith("\0", StringComparison.Ordinal))
                         .ToList();
             
             // Fewer than two entries cannot form a serial/descriptor pair, so the result is empty.
