@@ -1,24 +1,29 @@
 using System;
+using System.ComponentModel;
 using System.Globalization;
-using System.Windows.Data;
 
 namespace Thorlabs.FW102C.Shared.Localization
 {
     /// <summary>
-    /// Converter that turns a key held in data into its text, through the registered service.
+    /// Type converter of a key enum that turns a key held in data into its text through the
+    /// registered service, so a view bound to such a key shows the text; names still parse back
+    /// into keys.
     /// </summary>
-    public class LocalizationClassTemplate<T> : IValueConverter where T : struct, Enum
+    public class LocalizationClassTemplate<T> : EnumConverter where T : struct, Enum
     {
         protected static ILocalizationService service;
 
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        public LocalizationClassTemplate() : base(typeof(T))
         {
-            return value is T key ? service.GetLocalizationString(key) : null;
         }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            throw new NotSupportedException();
+            if (destinationType == typeof(string) && value is T key && service != null)
+            {
+                return service.GetLocalizationString(key);
+            }
+            return base.ConvertTo(context, culture, value, destinationType);
         }
     }
 }

@@ -1,8 +1,11 @@
+using System.ComponentModel;
+
 namespace Thorlabs.FW102C.Plugin.Localization
 {
     /// <summary>
     /// Empty is member zero, so a default or unset key resolves to Empty rather than to real text.
     /// </summary>
+    [TypeConverter(typeof(PluginLocalizationShell))]
     public enum PluginLocalziationKey
     {
         Empty,
