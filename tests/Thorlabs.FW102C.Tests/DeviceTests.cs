@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using Thorlabs.FW102C.Plugin.Common;
+using Thorlabs.FW102C.Plugin.Localization;
 using Thorlabs.FW102C.Plugin.Model;
 using Thorlabs.FW102C.Plugin.Model.Abstract;
 using Thorlabs.FW102C.Plugin.Plugin;
@@ -85,6 +85,8 @@ namespace Thorlabs.FW102C.Tests
             _service.TryOpenDevice("SIM-12");
             var optionKind = (OptionBase)Activator.CreateInstance(kind);
             var option = new FW102COption(optionKind);
+            Assert.All(option.Sources, mode => Assert.NotEqual(PluginLocalziationKey.Empty, mode.ContentKey));
+            Assert.All(option.Sources, mode => Assert.NotEqual(PluginLocalziationKey.Empty, mode.ToolTipKey));
             var first = option.Sources[0].Value;
             var second = option.Sources[1].Value;
             optionKind.SetOptionValue(_service, first);
