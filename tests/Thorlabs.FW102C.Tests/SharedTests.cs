@@ -4,7 +4,6 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using Thorlabs.FW102C.Plugin.Common;
 using Thorlabs.FW102C.Shared;
 using Thorlabs.FW102C.Shared.DeviceDataService;
@@ -39,37 +38,43 @@ namespace Thorlabs.FW102C.Tests
         }
 
         [Fact]
-        public async Task CallsFromTwoThreadsRunOneAtATimeOnTheWorker()
+        public void CallsFromTwoThreadsRunOneAtATimeOnTheWorker()
         {
             var service = new QueuedService();
             service.TryOpenDevice("any");
             int running = 0;
             int overlaps = 0;
-            var threads = new ConcurrentBag<int>();
+            var workers = new ConcurrentBag<int>();
+            var callers = new ConcurrentBag<int>();
+            var start = new Barrier(2);
             Func<int> call = () =>
             {
                 if (Interlocked.Increment(ref running) > 1)
                 {
                     Interlocked.Increment(ref overlaps);
                 }
-                threads.Add(Thread.CurrentThread.ManagedThreadId);
+                workers.Add(Thread.CurrentThread.ManagedThreadId);
                 Thread.Sleep(2);
                 Interlocked.Decrement(ref running);
                 return 0;
             };
-            var callers = Enumerable.Range(0, 2).Select(_ => Task.Run(() =>
+            var threads = Enumerable.Range(0, 2).Select(_ => new Thread(() =>
             {
+                callers.Add(Thread.CurrentThread.ManagedThreadId);
+                start.SignalAndWait();
                 for (int i = 0; i < 20; i++)
                 {
                     service.Call(call);
                 }
-            })).ToArray();
-            await Task.WhenAll(callers);
+            })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
             service.TryCloseDevice();
 
             Assert.Equal(0, overlaps);
-            Assert.Equal(40, threads.Count);
-            Assert.Single(threads.Distinct());
+            Assert.Equal(40, workers.Count);
+            Assert.Single(workers.Distinct());
+            Assert.DoesNotContain(workers.First(), callers);
         }
 
         [Fact]
