@@ -8,11 +8,6 @@ namespace Thorlabs.FW102C.Shared.Localization
     public interface ILocalizationService
     {
         /// <summary>
-        /// Raised after the UI language has changed, so texts already shown can be read again.
-        /// </summary>
-        event EventHandler LanguageChanged;
-
-        /// <summary>
         /// The text for a key of the service's own key enum.
         /// </summary>
         string GetLocalizationString(Enum key);

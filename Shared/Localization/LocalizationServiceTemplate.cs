@@ -18,6 +18,9 @@ namespace Thorlabs.FW102C.Shared.Localization
             _resourceManager = new ResourceManager(assembly.GetName().Name + ".Properties.Resources", assembly);
         }
 
+        /// <summary>
+        /// Raised after the UI language has changed, so texts already shown can be read again.
+        /// </summary>
         public event EventHandler LanguageChanged;
 
         public string GetLocalizationString(T key)
