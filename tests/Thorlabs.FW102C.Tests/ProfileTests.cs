@@ -47,6 +47,11 @@ namespace Thorlabs.FW102C.Tests
             Assert.Equal(new[] { "Red:1", "Blue:2" }, read.PositionDefined.Select(f => f.FilterName + ":" + f.Position));
             Assert.Equal(2, read.SequenceDefined.Single().Position);
             Assert.Equal(7, read.SequenceDefined.Single().DelayTime);
+
+            var readName = read.PositionDefined[0];
+            readName.FilterName = "Green";
+            readName.SaveCancelConfig(false);
+            Assert.Equal("Red", readName.FilterName);
         }
 
         [Fact]

@@ -25,6 +25,8 @@ namespace Thorlabs.FW102C.Plugin.Model.Base
                 }
 
                 SetProperty(ref _filterName, value);
+                // The first name set, as by XML deserialization, is also the committed one.
+                _dirtyFilterName = _dirtyFilterName ?? value;
             }
         }
 
