@@ -42,7 +42,7 @@ namespace Thorlabs.FW102C.Plugin.Model
                     StopQueueThread();
                     var rt = FW102CCommandProvider.Close(deviceHandle);
                     deviceHandle = ERROR;
-                    return rt;
+                    return rt == 0 ? SUCCESS : ERROR;
                 }
                 catch (Exception)
                 {

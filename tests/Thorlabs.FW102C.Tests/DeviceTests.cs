@@ -51,7 +51,7 @@ namespace Thorlabs.FW102C.Tests
             Assert.ThrowsAny<Exception>(() => _service.SetPosition(7));
             Assert.Equal(4, _service.GetPosition());
 
-            Assert.Equal(0, _service.TryCloseDevice());
+            Assert.Equal(FW102CDataService.SUCCESS, _service.TryCloseDevice());
             Assert.False(_service.IsConnected);
             Assert.ThrowsAny<Exception>(() => _service.GetPosition());
         }
