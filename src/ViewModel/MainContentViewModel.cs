@@ -146,10 +146,10 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
         }
         #endregion
         /// <summary>
-        /// Cleared at the start of each poll and set again when it ends. Disconnect spins on this
-        /// before disposing the polling service.
+        /// Cleared at the start of each poll and set again when it ends; true before the first
+        /// poll. Disconnect spins on this before disposing the polling service.
         /// </summary>
-        private bool _requestAnswered;
+        private bool _requestAnswered = true;
 
         public MainContentViewModel()
         {
@@ -329,7 +329,7 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
         /// <summary>
         /// Initialization runs on a pool task. IsDeviceInitializing is cleared after the await,
         /// whether or not initialization succeeded. Polling starts only after a successful
-        /// Initlize.
+        /// Initlize, and only if no Disconnect ran meanwhile.
         /// </summary>
         private async void InitDevice(string id)
         {
@@ -360,6 +360,12 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
                     eventAggregator.GetEvent<DeviceDisconectedEvent>().Publish(new DeviceDisconnectedEventArgs(id, false));
                     return;
                 }
+                // A Disconnect during Initlize has already closed the device, so polling does not
+                // start.
+                if (_isDisconnected)
+                {
+                    return;
+                }
                 poolingService = new PoolingService();
                 poolingService.PoolingExecuteEvent += PoolingExecuteEvent;
                 poolingService.StartPooling();
@@ -385,6 +391,7 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
             }
 
             _isDisconnected = false;
+            _countOfExceptionInPolling = 0;
             serialNumber = id;
             InitDevice(id);
             return res;
