@@ -130,8 +130,9 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
                 {
                     return 1;
                 }
-                // FileMode.Create overwrites an existing file.
-                using (System.IO.FileStream fs = new System.IO.FileStream(dlgSaveProfile.FileName, System.IO.FileMode.Create))
+                // The profile is serialized to memory first, so a failure leaves an existing file
+                // as it was.
+                using (System.IO.MemoryStream fs = new System.IO.MemoryStream())
                 {
                     try
                     {
@@ -141,6 +142,7 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
                     {
                         return 1;
                     }
+                    System.IO.File.WriteAllBytes(dlgSaveProfile.FileName, fs.ToArray());
                 }
                 initPath = dlgSaveProfile.FileName.Substring(0, dlgSaveProfile.FileName.LastIndexOf('\\'));
                 Untils.SetCurrentDirectory(initPath);
@@ -194,6 +196,8 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
                         FW102CModel.Instance.IsImporting = false;
                     }
                 });
+                // The task clears the import flag when it has applied the profile.
+                return;
             }
             else if(res == 1)
             {
@@ -209,8 +213,8 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
         }
 
         /// <summary>
-        /// Returns -1 with a null profile when cancelled, 1 with a null profile when the XML cannot
-        /// be deserialized, and 0 on success.
+        /// Returns -1 with a null profile when cancelled, 1 with a null profile when the file cannot
+        /// be opened or its XML deserialized, and 0 on success.
         /// </summary>
         private int LoadProfile(out FW102CProfileModel profile)
         {
@@ -228,18 +232,18 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
                 profile = null;
                 return -1;
             }
-            // FileShare.Read lets other readers keep the file open at the same time.
-            using (System.IO.FileStream fs = new System.IO.FileStream(dlgLoadProfile.FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
+            try
             {
-                try
+                // FileShare.Read lets other readers keep the file open at the same time.
+                using (System.IO.FileStream fs = new System.IO.FileStream(dlgLoadProfile.FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
                 {
                     profile = (FW102CProfileModel)xmlSerializer.Deserialize(fs);
                 }
-                catch (Exception)
-                {
-                    profile = null;
-                    return 1;
-                }
+            }
+            catch (Exception)
+            {
+                profile = null;
+                return 1;
             }
             initPath = dlgLoadProfile.FileName.Substring(0, dlgLoadProfile.FileName.LastIndexOf('\\'));
             Untils.SetCurrentDirectory(initPath);
