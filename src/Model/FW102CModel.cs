@@ -196,8 +196,14 @@ namespace Thorlabs.FW102C.Plugin.Model
                     Task.Run((Action)(() =>
                     {
                         IsMoving = true;
-                        _dataService.SetPosition(value.Position);
-                        IsMoving = false;
+                        try
+                        {
+                            _dataService.SetPosition(value.Position);
+                        }
+                        finally
+                        {
+                            IsMoving = false;
+                        }
                         SetProperty(ref _currentFilter, value);
                     })).ContinueWith(t =>
                     {
@@ -205,8 +211,7 @@ namespace Thorlabs.FW102C.Plugin.Model
                                     string.Format(" \"{0}\" ", value.Position) +
                                     PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.Failed);
                         var message = string.Format("Move filter to position \"{0}\" failed!", value.Position);
-                        // Runs only when the move faulted or was cancelled; IsMoving stays true
-                        // after a fault.
+                        // Runs only when the move faulted or was cancelled.
                         Untils.WriteAndShowError(header, message, t.Exception.InnerException);
                     }, TaskContinuationOptions.NotOnRanToCompletion);
                 }
@@ -467,8 +472,14 @@ namespace Thorlabs.FW102C.Plugin.Model
             if (moveDevice)
             {
                 IsMoving = true;
-                _dataService.SetPosition(filter.Position);
-                IsMoving = false;
+                try
+                {
+                    _dataService.SetPosition(filter.Position);
+                }
+                finally
+                {
+                    IsMoving = false;
+                }
             }
             _currentFilter = filter;
             OnPropertyChanged(nameof(CurrentFilter));
