@@ -71,6 +71,8 @@ namespace Thorlabs.FW102C.Plugin.Plugin
                         ThorlabsProduct.InstallDirectory = rootDir;
                     }
                 }
+                prameterKey?.Dispose();
+                localMachinekey.Dispose();
             }
         }
     }
