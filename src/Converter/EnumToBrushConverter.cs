@@ -20,7 +20,7 @@ namespace Thorlabs.FW102C.Plugin.Converter
                 var brushConverter = new BrushConverter();
                 // Default brush for Normal and for enum types other than SoftwareStatus.
                 SolidColorBrush brush = (SolidColorBrush)brushConverter.ConvertFrom("#FF009900");
-                switch ((Enum)value)
+                switch (value)
                 {
                     // Only SoftwareStatus.Warning and SoftwareStatus.Error replace the default
                     // brush.

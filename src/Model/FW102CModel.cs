@@ -193,7 +193,7 @@ namespace Thorlabs.FW102C.Plugin.Model
                 {
                     // The move runs off the UI thread; the field is updated only after SetPosition
                     // returns, so a failed move keeps the old selection.
-                    Task.Run((Action)(() =>
+                    Task.Run(() =>
                     {
                         IsMoving = true;
                         try
@@ -205,7 +205,7 @@ namespace Thorlabs.FW102C.Plugin.Model
                             IsMoving = false;
                         }
                         SetProperty(ref _currentFilter, value);
-                    })).ContinueWith(t =>
+                    }).ContinueWith(t =>
                     {
                         var header = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.MoveFilter) +
                                     string.Format(" \"{0}\" ", value.Position) +
@@ -229,10 +229,10 @@ namespace Thorlabs.FW102C.Plugin.Model
                 if (Equals(_selectedSequence, value))
                     return;
                 SetProperty(ref _selectedSequence, value);
-                System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     RemoveCommand.RaiseCanExecuteChanged();
-                }));
+                });
             }
         }
         #endregion
@@ -243,12 +243,12 @@ namespace Thorlabs.FW102C.Plugin.Model
             OnPropertyChanged(nameof(EnableStartStopSequence));
             OnPropertyChanged(nameof(EnableExport));
 
-            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 AddCommand.RaiseCanExecuteChanged();
                 RemoveCommand.RaiseCanExecuteChanged();
                 ClearCommand.RaiseCanExecuteChanged();
-            }));
+            });
         }
         private void InitFilters()
         {
@@ -553,14 +553,14 @@ namespace Thorlabs.FW102C.Plugin.Model
         public void ImportSequences(System.Collections.Generic.IEnumerable<FW102CSequenceModel> sequences)
         {
             // Replaces the sequence on the UI thread and leaves no step selected.
-            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 SequenceCollection.Clear();
                 SequenceCollection.AddRange(sequences);
                 SelectedSequence = null;
 
                 RaiseMoveToTargetEventHandler?.Invoke(null, null);
-            }));
+            });
         }
         public void SaveProfile(out FW102CProfileModel profile)
         {

@@ -74,7 +74,7 @@ namespace Thorlabs.FW102C.Plugin.Plugin
                         Product = nameCollection[2],
                         Manufactory = nameCollection[3],
                         Port = nameCollection[4],
-                        CreatePlugin = new Func<object>(CreatePluginStandlone)
+                        CreatePlugin = CreatePluginStandlone
                     });
                 }
             }

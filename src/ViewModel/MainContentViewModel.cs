@@ -162,7 +162,7 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
             // the raising thread.
             FW102CModel.Instance.RaisePlayCommandEventHandler += (s, e) =>
             {
-                ((Application)System.Windows.Application.Current).Dispatcher.Invoke(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     PlayCommand.RaiseCanExecuteChanged();
                 });
