@@ -57,8 +57,6 @@ namespace Thorlabs.FW102C.Plugin.Common
             // delegate has finished.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                string text = string.Empty;
-                text = message;
                 DialogParameters param = new DialogParameters()
                 {
                     Header = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.DeviceStatusError),
@@ -66,7 +64,7 @@ namespace Thorlabs.FW102C.Plugin.Common
                     OkButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.OK)
                 };
                 // Fixed width with wrapping keeps long messages from widening the dialog.
-                param.Content = new TextBlock() { Text = text, TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center, Width = 250 };
+                param.Content = new TextBlock() { Text = message, TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center, Width = 250 };
                 if (Application.Current != null)
                 {
                     RadWindow.Alert(param);
@@ -127,9 +125,8 @@ namespace Thorlabs.FW102C.Plugin.Common
                 return false;
             }
 
-            AuthorizationRuleCollection rules = null;
             // Includes both explicit and inherited rules, with identities given as SIDs.
-            rules = acl.GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier));
+            AuthorizationRuleCollection rules = acl.GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier));
             // A rule counts only if it grants every bit of Write. A rule granting only part of
             // Write is ignored.
             var filesystemAccessRules = rules.Cast<FileSystemAccessRule>().Where(rule => (FileSystemRights.Write & rule.FileSystemRights) == FileSystemRights.Write);

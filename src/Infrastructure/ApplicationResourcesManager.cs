@@ -95,9 +95,7 @@ namespace Thorlabs.FW102C.Plugin.Infrastructure
             {
                 ResourceDictionary dictionary = new ResourceDictionary();
                 dictionary.Source = new Uri($"/{applicationName};component/{StylesFolderName}/" + mergedResourceFileName, UriKind.RelativeOrAbsolute);
-
-                ResourceDictionary stylesResource = dictionary;
-                Application.Current.Resources.MergedDictionaries.Add(stylesResource);
+                Application.Current.Resources.MergedDictionaries.Add(dictionary);
             }
 
             mergedResourceFileName = "Thorlabs" + themeName + "Styles.xaml";
@@ -105,9 +103,7 @@ namespace Thorlabs.FW102C.Plugin.Infrastructure
             {
                 ResourceDictionary dictionary = new ResourceDictionary();
                 dictionary.Source = new Uri($"/{applicationName};component/{StylesFolderName}/" + mergedResourceFileName, UriKind.RelativeOrAbsolute);
-
-                ResourceDictionary stylesResource = dictionary;
-                Application.Current.Resources.MergedDictionaries.Add(stylesResource);
+                Application.Current.Resources.MergedDictionaries.Add(dictionary);
             }
         }
 
