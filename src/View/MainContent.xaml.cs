@@ -22,7 +22,6 @@ namespace Thorlabs.FW102C.Plugin.View
     {
         private MainContentViewModel vm;
         private GridViewCell contenxtOpeningCell;
-        private PluginLocalizationService _localizationService = PluginLocalizationService.GetInstance();
         static PluginLocalizationService localizationService = PluginLocalizationService.GetInstance();
         public MainContent()
         {
@@ -109,7 +108,7 @@ namespace Thorlabs.FW102C.Plugin.View
             catch (Exception ex)
             {
                 string message = "Export sequence failed!";
-                Thorlabs.FW102C.Plugin.Common.Untils.WriteAndShowError(_localizationService.GetLocalizationString(PluginLocalziationKey.ExportFailed), message, ex);
+                Untils.WriteAndShowError(localizationService.GetLocalizationString(PluginLocalziationKey.ExportFailed), message, ex);
                 vm.OnStatusChange(new UpdateStatusEventArgs
                         (SoftwareStatus.Error, localizationService.GetLocalizationString(PluginLocalziationKey.ExportFailed)));
             }
@@ -153,7 +152,7 @@ namespace Thorlabs.FW102C.Plugin.View
                 {
 
                     string message = "Import sequence failed!";
-                    Thorlabs.FW102C.Plugin.Common.Untils.WriteAndShowError(_localizationService.GetLocalizationString(PluginLocalziationKey.ImportFailed), message, ex);
+                    Untils.WriteAndShowError(localizationService.GetLocalizationString(PluginLocalziationKey.ImportFailed), message, ex);
                     vm.OnStatusChange(new UpdateStatusEventArgs
                         (SoftwareStatus.Error, localizationService.GetLocalizationString(PluginLocalziationKey.ImportFailed)));
                 }
