@@ -208,14 +208,14 @@ namespace Thorlabs.FW102C.Plugin.Model
                 if (ss == null || ss.Length == 0)
                     return null;
 
-                string id2 = ss[0];
+                string idText = ss[0];
                 // When the id text contains a carriage return, the part after the first one is
                 // kept.
-                if (ss.Length >= 2 && id2.Contains("\r"))
+                if (ss.Length >= 2 && idText.Contains("\r"))
                 {
-                    id2 = id2.Split('\r')[1];
+                    idText = idText.Split('\r')[1];
                 }
-                return id2;
+                return idText;
             }
         }
 
@@ -250,40 +250,40 @@ namespace Thorlabs.FW102C.Plugin.Model
                     action.Parameters = new List<ActionParameter>();
                     foreach (var p in m.GetParameters())
                     {
-                        var a = (ParameterAttribute)Attribute.GetCustomAttribute(p, typeof(ParameterAttribute));
-                        var a1 = new ActionParameter();
-                        if (string.IsNullOrEmpty(a.Name))
+                        var parameterAttribute = (ParameterAttribute)Attribute.GetCustomAttribute(p, typeof(ParameterAttribute));
+                        var actionParameter = new ActionParameter();
+                        if (string.IsNullOrEmpty(parameterAttribute.Name))
                         {
-                            a1.Name = p.Name;
+                            actionParameter.Name = p.Name;
                         }
-                        else a1.Name = a.Name;
+                        else actionParameter.Name = parameterAttribute.Name;
                         // Any non-empty MaxEx queries the device for the position count, so this
                         // needs an open device. For example, a 6-position wheel gives Max = 6
                         // instead of 12.
-                        if (!string.IsNullOrEmpty(a.MaxEx))
+                        if (!string.IsNullOrEmpty(parameterAttribute.MaxEx))
                         {
                             var pos = GetPositionCount();
-                            a1.Max = pos;
+                            actionParameter.Max = pos;
                         }
-                        else a1.Max = a.Max;
-                        a1.Min = a.Min;
-                        a1.Unit = a.Unit;
-                        a1.ParamType = ConvertToBaseType(p.ParameterType);
-                        if (a1.ParamType == BaseType.Enum)
+                        else actionParameter.Max = parameterAttribute.Max;
+                        actionParameter.Min = parameterAttribute.Min;
+                        actionParameter.Unit = parameterAttribute.Unit;
+                        actionParameter.ParamType = ConvertToBaseType(p.ParameterType);
+                        if (actionParameter.ParamType == BaseType.Enum)
                         {
                             var names = Enum.GetNames(p.ParameterType);
                             for (int i = 0; i < names.Length; i++)
                             {
                                 // Name and value pairs are joined with commas, for example
                                 // "Slow,0,Fast,1".
-                                a1.EnumDefinition += $"{names[i]},{Convert.ToInt32(Enum.Parse(p.ParameterType, names[i]))}";
+                                actionParameter.EnumDefinition += $"{names[i]},{Convert.ToInt32(Enum.Parse(p.ParameterType, names[i]))}";
                                 if (i != names.Length - 1)
                                 {
-                                    a1.EnumDefinition += ",";
+                                    actionParameter.EnumDefinition += ",";
                                 }
                             }
                         }
-                        action.Parameters.Add(a1);
+                        action.Parameters.Add(actionParameter);
                     }
                     actions.Add(action);
                 }

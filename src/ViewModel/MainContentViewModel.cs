@@ -410,7 +410,7 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
 
             _isDisconnected = true;
 
-            Task tokenSource = Task.Run(() =>
+            Task stopPolling = Task.Run(() =>
             {
                 if (poolingService != null)
                 {
@@ -424,7 +424,7 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
                     poolingService = null;
                 }
             });
-            tokenSource.ContinueWith((t) =>
+            stopPolling.ContinueWith((t) =>
             {
                 //close the device - disconnecting communications
                 fw102CDataService.TryCloseDevice();
@@ -439,7 +439,7 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
             }, CancellationToken.None, TaskContinuationOptions.None, scheduler);
             // Waits only for the polling teardown, not for the continuation that closes the device
             // and resets the status.
-            tokenSource.Wait();
+            stopPolling.Wait();
         }
 
         private void BroadcastDeviceDisconnectedMessage()
