@@ -46,10 +46,10 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
 
         #region Variables Binding
         /// <summary>
-        /// 1 runs the sequence RunTimes times and 0 repeats it until stopped, as tested in
-        /// RunSequenceStep.
+        /// Iteration runs the sequence RunTimes times and Infinite repeats it until stopped, as
+        /// tested in RunSequenceStep.
         /// </summary>
-        private int _selectedRunModeIndex = 1;
+        private int _selectedRunModeIndex = (int)RunMode.Iteration;
         public int SelectedRunModeIndex
         {
             get
@@ -134,7 +134,7 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
         {
             get
             {
-                if (SelectedRunModeIndex == 1)
+                if (SelectedRunModeIndex == (int)RunMode.Iteration)
                 {
                     return Visibility.Visible;
                 }
@@ -216,7 +216,7 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
                 var tempRunTimes = RunTimes;
                 // && binds tighter than ||, so this reads (counted mode with passes left) or loop
                 // mode, and in both cases only while not cancelled.
-                while ((RunTimes > 0 && SelectedRunModeIndex == 1 || SelectedRunModeIndex == 0) && !ct.IsCancellationRequested)
+                while ((RunTimes > 0 && SelectedRunModeIndex == (int)RunMode.Iteration || SelectedRunModeIndex == (int)RunMode.Infinite) && !ct.IsCancellationRequested)
                 {
                     while (!ct.IsCancellationRequested && tempEnumerator.MoveNext())
                     {
@@ -258,7 +258,7 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
                     {
                         // Rewinds the same copied list for the next pass.
                         tempEnumerator.Reset();
-                        if (SelectedRunModeIndex == 1)
+                        if (SelectedRunModeIndex == (int)RunMode.Iteration)
                         {
                             if (RunTimes > 1)
                             {
