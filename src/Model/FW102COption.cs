@@ -15,7 +15,7 @@ namespace Thorlabs.FW102C.Plugin.Model
     public class FW102COption : BindableBase
     {
         private FW102COptionMode _current;
-        private FW102COptionMode _dirtyOptionMode;
+        private FW102COptionMode _committedOptionMode;
         private Abstract.OptionBase _option;
         private FW102CDataService _service;
 
@@ -55,14 +55,14 @@ namespace Thorlabs.FW102C.Plugin.Model
         {
             _service = service;
             var value = _option.GetOptionValue(_service);
-            var position = Sources.FirstOrDefault(s => s.Value.Equals(value));
-            if (position != null)
+            var mode = Sources.FirstOrDefault(s => s.Value.Equals(value));
+            if (mode != null)
             {
                 // Writes the field and raises the notification directly, and also records it as
                 // the committed mode.
-                _current = position;
+                _current = mode;
                 OnPropertyChanged(nameof(Current));
-                _dirtyOptionMode = position;
+                _committedOptionMode = mode;
             }
             else
             {
@@ -78,12 +78,12 @@ namespace Thorlabs.FW102C.Plugin.Model
         {
             if (save)
             {
-                _dirtyOptionMode = Current;
+                _committedOptionMode = Current;
                 _option.SetOptionValue(_service, Current.Value);
             }
             else
             {
-                Current = _dirtyOptionMode;
+                Current = _committedOptionMode;
             }
         }
 
@@ -100,7 +100,7 @@ namespace Thorlabs.FW102C.Plugin.Model
             }
             else
             {
-                _dirtyOptionMode = mode;
+                _committedOptionMode = mode;
                 Current = mode;
                 _option.SetOptionValue(_service, Current.Value);
                 return true;

@@ -10,7 +10,7 @@ namespace Thorlabs.FW102C.Plugin.Model.Base
     public class FW102CFilterConfigMode: BindableBase
     {
         private string _filterName;
-        private string _dirtyFilterName;
+        private string _committedFilterName;
 
         [XmlElement("PositionName")]
         public string FilterName
@@ -26,7 +26,7 @@ namespace Thorlabs.FW102C.Plugin.Model.Base
 
                 SetProperty(ref _filterName, value);
                 // The first name set, as by XML deserialization, is also the committed one.
-                _dirtyFilterName = _dirtyFilterName ?? value;
+                _committedFilterName = _committedFilterName ?? value;
             }
         }
 
@@ -36,7 +36,7 @@ namespace Thorlabs.FW102C.Plugin.Model.Base
         public FW102CFilterConfigMode(string name, int pos)
         {
             FilterName = name;
-            _dirtyFilterName = name;
+            _committedFilterName = name;
             Position = pos;
         }
 
@@ -51,18 +51,18 @@ namespace Thorlabs.FW102C.Plugin.Model.Base
         public void SetFilterName(string name)
         {
             FilterName = name;
-            _dirtyFilterName = name;
+            _committedFilterName = name;
         }
 
         public void SaveCancelConfig(bool save)
         {
             if(save)
             {
-                _dirtyFilterName = FilterName;
+                _committedFilterName = FilterName;
             }
             else
             {
-                FilterName = _dirtyFilterName;
+                FilterName = _committedFilterName;
             }
         }
     }
