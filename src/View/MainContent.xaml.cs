@@ -28,14 +28,14 @@ namespace Thorlabs.FW102C.Plugin.View
             vm = new MainContentViewModel();
             DataContext = vm;
             InitializeComponent();
-            FW102CModel.Instance.RaiseMoveToTargetEventHandler += Instance_RaiseMoveToEndEventHandler;
+            FW102CModel.Instance.RaiseMoveToTargetEventHandler += Instance_RaiseMoveToTargetEventHandler;
         }
 
         /// <summary>
         /// Keeps the moving step visible: the selected step if there is one, otherwise the last
         /// row. Errors from scrolling are ignored.
         /// </summary>
-        private void Instance_RaiseMoveToEndEventHandler(object sender, EventArgs e)
+        private void Instance_RaiseMoveToTargetEventHandler(object sender, EventArgs e)
         {
             if (FW102CModel.Instance.SequenceCollection.Count <= 0)
             {

@@ -132,17 +132,17 @@ namespace Thorlabs.FW102C.Plugin.ViewModel
                 }
                 // The profile is serialized to memory first, so a failure leaves an existing file
                 // as it was.
-                using (System.IO.MemoryStream fs = new System.IO.MemoryStream())
+                using (System.IO.MemoryStream buffer = new System.IO.MemoryStream())
                 {
                     try
                     {
-                        xmlSerializer.Serialize(fs, profile);
+                        xmlSerializer.Serialize(buffer, profile);
                     }
                     catch (Exception)
                     {
                         return 1;
                     }
-                    System.IO.File.WriteAllBytes(dlgSaveProfile.FileName, fs.ToArray());
+                    System.IO.File.WriteAllBytes(dlgSaveProfile.FileName, buffer.ToArray());
                 }
                 initPath = dlgSaveProfile.FileName.Substring(0, dlgSaveProfile.FileName.LastIndexOf('\\'));
                 Untils.SetCurrentDirectory(initPath);
